@@ -135,9 +135,17 @@ namespace SyteLio.ServerAccess
             DateTime start = DateTime.Now;
             String oidStr = ObjectIdTools.toString(oid);
             DateTime now = DateTime.Now;
-            // This checks only whether a key is present, not the stored time. An entry stays in
-            // use for as long as its key exists in listContentTime_.
-            if (!listContentTime_.Contains(oidStr))
+            // A listing is refetched when it is missing or older than Cache.OutdateMin minutes;
+            // one marked DateTime.MinValue by a save or delete always counts as outdated.
+            if (listContentTime_.Contains(oidStr))
+            {
+                DateTime earlierTime = (DateTime)listContentTime_[oidStr];
+                if (now.Subtract(earlierTime).TotalMinutes > Cache.OutdateMin)
+                {
+                    updateListContentCache(oid);
+                }
+            }
+            else
             {
                 updateListContentCache(oid);
             }
@@ -830,5 +838,23 @@ namespace SyteLio.ServerAccess
             }
         }
 
+    }
+
+    /// <summary>
+    /// Access to one CDS server: its base URL, e.g. http://localhost:8090/cds/, and the login
+    /// that its service wrappers use.
+    /// </summary>
+    public class CdsServerAccess
+    {
+        private UserManagerServiceCache userManager_;
+        public CdsServerAccess(String url, String userId, String userPwd)
+        {
+            userManager_ = new UserManagerServiceCache(url + "WSUserManagerImplService", userId, userPwd);
+        }
+
+        public UserManagerServiceCache getUserManagerImplService()
+        {
+            return userManager_;
+        }
     }
 }
