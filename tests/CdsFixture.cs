@@ -34,6 +34,24 @@ namespace SyteLio.ServerAccess.Tests
 		{
 			return ObjectIdTools.construct(extension);
 		}
+
+		/// <summary>
+		/// Runs action with every cached listing counted as outdated, then restores
+		/// Cache.OutdateMin.
+		/// </summary>
+		public static void outdated(Action action)
+		{
+			double outdateMin = Cache.OutdateMin;
+			try
+			{
+				Cache.OutdateMin = -1;
+				action();
+			}
+			finally
+			{
+				Cache.OutdateMin = outdateMin;
+			}
+		}
 	}
 
 	[CollectionDefinition("cds")]

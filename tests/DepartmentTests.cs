@@ -52,16 +52,7 @@ namespace SyteLio.ServerAccess.Tests
 			Assert.Single(departments.listContent(id("20~Customer")));
 			newCache().saveDepartment(id("22~Department"), department("20~Customer", "oncology"));
 			Assert.Single(departments.listContent(id("20~Customer")));
-			double outdateMin = Cache.OutdateMin;
-			try
-			{
-				Cache.OutdateMin = -1;
-				Assert.Equal(2, departments.listContent(id("20~Customer")).Length);
-			}
-			finally
-			{
-				Cache.OutdateMin = outdateMin;
-			}
+			outdated(() => Assert.Equal(2, departments.listContent(id("20~Customer")).Length));
 		}
 	}
 }

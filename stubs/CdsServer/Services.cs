@@ -77,4 +77,96 @@ namespace CdsServer
 		public void deleteTranscriber(ObjectId oid) { store_.delete(oid); }
 		public TranscriberProfile getTranscriberByExternalId(ObjectId oid, String id) { return forExternalId(oid, id); }
 	}
+
+	public class WSRelatedEntitySetImplService
+	{
+		private Store store_;
+
+		public WSRelatedEntitySetImplService(Store store)
+		{
+			store_ = store;
+		}
+
+		public RelatedEntity getObject(ObjectId oid) { return store_.get<RelatedEntity>(oid); }
+		public ObjectId saveObject(ObjectId oid, RelatedEntity entity) { return store_.save(oid, entity, null); }
+		public void deleteObject(ObjectId oid) { store_.delete(oid); }
+
+		/// <summary>
+		/// The entities whose related ids hold oid.
+		/// </summary>
+		public ContentDescriptor[] listContent(ObjectId oid)
+		{
+			return store_.describe(store_.find(e => e.value is RelatedEntity && ((RelatedEntity)e.value).related != null && ((RelatedEntity)e.value).related.Contains(oid)));
+		}
+
+		/// <summary>
+		/// The bundle of oid and its related ids: the one kept for oid while they are unchanged,
+		/// else a new one.
+		/// </summary>
+		public BundleDescriptor buildBundle(ObjectId oid)
+		{
+			List<ObjectId> members = new List<ObjectId>();
+			members.Add(oid);
+			members.AddRange(getObject(oid).related ?? new ObjectId[0]);
+			foreach (Store.Entry kept in store_.find(e => e.value is BundleDescriptor && e.parent == oid.extension))
+			{
+				if (((BundleDescriptor)kept.value).members.SequenceEqual(members))
+				{
+					return (BundleDescriptor)kept.value;
+				}
+				store_.entries.Remove(kept.id);
+			}
+			BundleDescriptor bundle = new BundleDescriptor();
+			bundle.members = members.ToArray();
+			store_.save(null, bundle, oid);
+			return bundle;
+		}
+
+		public BundleDescriptor[] listBundles(ObjectId oid)
+		{
+			return store_.find(e => e.value is BundleDescriptor && ((BundleDescriptor)e.value).members.Contains(oid)).Select(e => (BundleDescriptor)e.value).ToArray();
+		}
+	}
+
+	/// <summary>
+	/// Customers, facilities and departments are the data partitions; transcriber profiles and
+	/// user accounts the services. "Below" is at any depth.
+	/// </summary>
+	public class WSCatalogImplService
+	{
+		protected Store store_;
+
+		public WSCatalogImplService(Store store)
+		{
+			store_ = store;
+		}
+
+		protected List<Store.Entry> select(bool services, ObjectId oid, bool below)
+		{
+			return store_.find(e => (services ? e.value is TranscriberProfile || e.value is UserAccount : e.value is Customer || e.value is Facility || e.value is Department)
+				&& (below ? store_.chain(e.id).IndexOf(oid.extension) > 0 : e.parent == oid.extension));
+		}
+
+		/// <summary>
+		/// The ids of the services at or below oid whose id contains any of names (null: all).
+		/// </summary>
+		protected ObjectId[] services(String[] names, ObjectId oid, bool below)
+		{
+			return select(true, oid, below).Where(e => names == null || names.Any(name => name == null || e.id.Contains(name))).Select(e => ObjectIdTools.construct(e.id)).ToArray();
+		}
+
+		public ContentDescriptor[] getDataPartitionContentBelow(ObjectId root) { return store_.describe(select(false, root, true)); }
+		public ObjectId[] listDataPartitionsAt(ObjectId oid) { return select(false, oid, false).Select(e => ObjectIdTools.construct(e.id)).ToArray(); }
+		public ObjectId[] listServicesAt(String name, ObjectId oid) { return services(name == null ? null : new String[] { name }, oid, false); }
+		public ObjectId[] listServicesBelow(String name, ObjectId oid) { return services(name == null ? null : new String[] { name }, oid, true); }
+		public ObjectId[] listAllServicesBelow(String name, ObjectId oid) { return listServicesBelow(name, oid); }
+	}
+
+	public class WSServiceCatalogImplService : WSCatalogImplService
+	{
+		public WSServiceCatalogImplService(Store store) : base(store) { }
+		public ContentDescriptor[] getDataPartitionContentAt(ObjectId root) { return store_.describe(select(false, root, false)); }
+		public ObjectId[] listMultipleServicesBelow(String[] names, ObjectId oid) { return services(names, oid, true); }
+		public ObjectId getCompanyObjectId() { return ObjectIdTools.construct(store_.company); }
+	}
 }
