@@ -16,7 +16,6 @@ namespace SyteLio.ServerAccess
 		private TextBox passwordBox_;
 		private TextBox customerBox_;
 		private TextBox domainBox_;
-		private CdsServerAccess serverAccess_;
 
 		public static ServerAccessConfigDialog getSingleton()
 		{
@@ -39,8 +38,6 @@ namespace SyteLio.ServerAccess
 			domainBox_ = addBox("domain", "Domain", "Domain", 4);
 			AcceptButton = addButton("ok", "OK", DialogResult.OK, 200);
 			CancelButton = addButton("cancel", "Cancel", DialogResult.Cancel, 290);
-			// The entered URL and login take effect with the next getServerAccess.
-			((Button)AcceptButton).Click += delegate { serverAccess_ = null; };
 		}
 
 		private TextBox addBox(String name, String label, String setting, int row)
@@ -85,11 +82,7 @@ namespace SyteLio.ServerAccess
 
 		public CdsServerAccess getServerAccess()
 		{
-			if (serverAccess_ == null)
-			{
-				serverAccess_ = new CdsServerAccess(serverUrlBox_.Text, loginBox_.Text, passwordBox_.Text);
-			}
-			return serverAccess_;
+			return new CdsServerAccess(serverUrlBox_.Text, loginBox_.Text, passwordBox_.Text);
 		}
 	}
 }

@@ -314,13 +314,15 @@ namespace SyteLio.ServerAccess {
    DateTime current_time = System.DateTime.Now;
    DateTime cache_date_time;
    TimeSpan elapsedSpan;
-   // Once an account is cached it is served without any age check, even an entry stamped
-   // DateTime.MinValue by outdateGetUserAccountCache; only bypassCache or a first read fetches it
-   // again.
+   // A cached account is refetched once it is older than Cache.OutdateMin minutes; an entry
+   // stamped DateTime.MinValue by outdateGetUserAccountCache always counts as expired. bypassCache
+   // or a first read fetches it too.
    if (!bypassCache && getUserAccountTime_.Contains(key))
    {
     cache_date_time = (DateTime)getUserAccountTime_[key];
     elapsedSpan = current_time.Subtract(cache_date_time);
+    if (elapsedSpan.TotalMinutes > Cache.OutdateMin) 
+     updateGetUserAccountCache(oid);
    } 
    else
    {

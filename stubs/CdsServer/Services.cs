@@ -169,4 +169,53 @@ namespace CdsServer
 		public ObjectId[] listMultipleServicesBelow(String[] names, ObjectId oid) { return services(names, oid, true); }
 		public ObjectId getCompanyObjectId() { return ObjectIdTools.construct(store_.company); }
 	}
+
+	/// <summary>
+	/// Accounts and groups under the id given to their save, and the accounts' passwords.
+	/// </summary>
+	public class WSUserManagerImplService
+	{
+		private Store store_;
+		private Dictionary<String, String> passwords_ = new Dictionary<String, String>();
+
+		public WSUserManagerImplService(Store store)
+		{
+			store_ = store;
+		}
+
+		public UserAccount getUserAccount(ObjectId oid) { return store_.get<UserAccount>(oid); }
+		public ObjectId saveUserAccount(ObjectId oid, UserAccount ua) { return store_.save(ua.objectId, ua, oid); }
+		public void deleteUserAccount(ObjectId oid) { store_.delete(oid); }
+		public ObjectId saveUserGroup(ObjectId oid, UserGroup ug) { return store_.save(ug.objectId, ug, oid); }
+		public void deleteUserGroup(ObjectId oid) { store_.delete(oid); }
+		public ContentDescriptor[] listGroups(ObjectId oid) { return store_.describe(store_.find(e => e.value is UserGroup && e.parent == oid.extension)); }
+		public void resetPassword(ObjectId oid, String pwd) { passwords_[oid.extension] = pwd; }
+
+		private IEnumerable<UserAccount> accounts(ObjectId oid)
+		{
+			return store_.find(e => e.value is UserAccount && e.parent == oid.extension).Select(e => (UserAccount)e.value);
+		}
+
+		public UserAccount getUserAccountFor(ObjectId oid, String login)
+		{
+			return accounts(oid).FirstOrDefault(ua => ua.login == login);
+		}
+
+		public AccountDescriptor[] listAccounts(ObjectId oid)
+		{
+			return accounts(oid).Select(ua => new AccountDescriptor { objectId = ua.objectId, login = ua.login }).ToArray();
+		}
+
+		public bool changePassword(ObjectId oid, String oldPwd, String newPwd)
+		{
+			String pwd;
+			passwords_.TryGetValue(oid.extension, out pwd);
+			if (pwd != oldPwd)
+			{
+				return false;
+			}
+			passwords_[oid.extension] = newPwd;
+			return true;
+		}
+	}
 }
