@@ -1,6 +1,7 @@
 // Stand-in for the outside config library EvnoRex.ConfigurationManager, which can't be had here:
 // it reads the running program's appSettings.
 using System;
+using System.Configuration;
 
 namespace EvnoRex.ConfigurationManager
 {
@@ -11,8 +12,10 @@ namespace EvnoRex.ConfigurationManager
 		/// </summary>
 		public static String GetValue(String key, String defaultValue)
 		{
-			String value = System.Configuration.ConfigurationManager.AppSettings[key];
-			return value == null ? defaultValue : value;
+			// Read from the program's config file on each call: under Mono, the first web service
+			// call replaces the configuration that ConfigurationManager.AppSettings reads.
+			KeyValueConfigurationElement setting = System.Configuration.ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None).AppSettings.Settings[key];
+			return setting == null ? defaultValue : setting.Value;
 		}
 	}
 }
