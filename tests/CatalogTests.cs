@@ -3,7 +3,6 @@ using System.Linq;
 using SyteLio.ServerAccess;
 using Xunit;
 using static SyteLio.ServerAccess.Tests.CdsFixture;
-using static SyteLio.ServerAccess.Tests.SetTests;
 
 namespace SyteLio.ServerAccess.Tests
 {
@@ -23,11 +22,11 @@ namespace SyteLio.ServerAccess.Tests
 		/// </summary>
 		private void tree(int n)
 		{
-			new CustomerSetCache(cds_.url + "WSCustomerSetImplService", "user", "pwd").saveCustomer(id(n + 1 + "~Customer"), customer("1~Company", "customer " + n));
-			new FacilitySetServiceCache(cds_.url + "WSFacilitySetImplService", "user", "pwd").saveFacility(id(n + 2 + "~Facility"), facility(n + 1 + "~Customer", "facility " + n));
+			new CustomerSetCache(cds_.url + "WSCustomerSetImplService", "user", "pwd").saveCustomer(id(n + 1 + "~Customer"), new Customer { parentId = id("1~Company"), externalId = "customer " + n });
+			new FacilitySetServiceCache(cds_.url + "WSFacilitySetImplService", "user", "pwd").saveFacility(id(n + 2 + "~Facility"), new Facility { parentId = id(n + 1 + "~Customer"), externalId = "facility " + n });
 			new DepartmentSetServiceCache(cds_.url + "WSDepartmentSetImplService", "user", "pwd").saveDepartment(id(n + 3 + "~Department"), new Department { parentId = id(n + 2 + "~Facility") });
-			transcribers().saveTranscriber(id(n + 4 + "~TranscriberProfile"), transcriber(n + 3 + "~Department", "t" + n));
-			transcribers().saveTranscriber(id(n + 5 + "~TranscriberProfile"), transcriber(n + 1 + "~Customer", "u" + n));
+			transcribers().saveTranscriber(id(n + 4 + "~TranscriberProfile"), new TranscriberProfile { parentId = id(n + 3 + "~Department"), externalId = "t" + n });
+			transcribers().saveTranscriber(id(n + 5 + "~TranscriberProfile"), new TranscriberProfile { parentId = id(n + 1 + "~Customer"), externalId = "u" + n });
 		}
 
 		private TranscriberSetCache transcribers()
@@ -52,7 +51,7 @@ namespace SyteLio.ServerAccess.Tests
 			Assert.Equal(new[] { "82~Facility" }, extensions(catalog.listDataPartitionsAt(id("81~Customer"))));
 			Assert.Equal(2, catalog.listServicesBelow(null, id("81~Customer")).Length);
 			// cached by an equal id and name
-			transcribers().saveTranscriber(id("86~TranscriberProfile"), transcriber("81~Customer", "v80"));
+			transcribers().saveTranscriber(id("86~TranscriberProfile"), new TranscriberProfile { parentId = id("81~Customer"), externalId = "v80" });
 			Assert.Equal(2, catalog.listServicesBelow(null, id("81~Customer")).Length);
 		}
 
@@ -90,7 +89,7 @@ namespace SyteLio.ServerAccess.Tests
 			tree(100);
 			ServiceCatalogServiceCache catalog = new ServiceCatalogServiceCache(cds_.url + "WSServiceCatalogImplService", "user", "pwd");
 			Assert.Equal(2, catalog.listServicesBelow(null, id("101~Customer")).Length);
-			transcribers().saveTranscriber(id("106~TranscriberProfile"), transcriber("101~Customer", "w100"));
+			transcribers().saveTranscriber(id("106~TranscriberProfile"), new TranscriberProfile { parentId = id("101~Customer"), externalId = "w100" });
 			Assert.Empty(catalog.listServicesBelow("106", id("101~Customer")));
 			Assert.Equal(new[] { "104~TranscriberProfile" }, extensions(catalog.listServicesBelow("104", id("101~Customer"))));
 			ServiceCatalogServiceCache failing = new ServiceCatalogServiceCache(cds_.url + "NoSuchService", "user", "pwd");
@@ -103,7 +102,7 @@ namespace SyteLio.ServerAccess.Tests
 			tree(110);
 			ServiceCatalogServiceCache catalog = new ServiceCatalogServiceCache(cds_.url + "WSServiceCatalogImplService", "user", "pwd");
 			ContentDescriptor facility = Assert.Single(catalog.getDataPartitionContentAt(id("111~Customer")));
-			new FacilitySetServiceCache(cds_.url + "WSFacilitySetImplService", "user", "pwd").saveFacility(id("116~Facility"), SetTests.facility("111~Customer", "clinic"));
+			new FacilitySetServiceCache(cds_.url + "WSFacilitySetImplService", "user", "pwd").saveFacility(id("116~Facility"), new Facility { parentId = id("111~Customer"), externalId = "clinic" });
 			Assert.Single(catalog.getDataPartitionContentAt(id("111~Customer")));
 			catalog.addToGetDataPartitionContentAtCache(id("111~Customer"), new ContentDescriptor { objectId = id("117~Facility"), externalId = "lab" });
 			catalog.updateGetDataPartitionContentAtCache(id("111~Customer"), new ContentDescriptor { objectId = id("118~Facility"), externalId = facility.externalId });

@@ -20,20 +20,12 @@ namespace SyteLio.ServerAccess.Tests
 			return new DepartmentSetServiceCache(cds_.url + "WSDepartmentSetImplService", "user", "pwd");
 		}
 
-		private static Department department(String parent, String externalId)
-		{
-			Department department = new Department();
-			department.parentId = id(parent);
-			department.externalId = externalId;
-			return department;
-		}
-
 		[Fact]
 		public void departmentsAreSavedListedFoundRenamedAndDeleted()
 		{
 			DepartmentSetServiceCache departments = newCache();
-			Assert.Equal("11~Department", departments.saveDepartment(id("11~Department"), department("10~Customer", "cardiology")).extension);
-			departments.saveDepartment(id("12~Department"), department("10~Customer", "radiology"));
+			Assert.Equal("11~Department", departments.saveDepartment(id("11~Department"), new Department { parentId = id("10~Customer"), externalId = "cardiology" }).extension);
+			departments.saveDepartment(id("12~Department"), new Department { parentId = id("10~Customer"), externalId = "radiology" });
 			Assert.Equal(2, departments.listContent(id("10~Customer")).Length);
 			Assert.Equal("cardiology", departments.getDepartment(id("11~Department")).externalId);
 			Assert.Equal("12~Department", departments.getDepartmentForExternalId(id("10~Customer"), "radiology").objectId.extension);
@@ -48,9 +40,9 @@ namespace SyteLio.ServerAccess.Tests
 		public void aListingNotMarkedIsServedFromTheCacheUntilOutdateMinPasses()
 		{
 			DepartmentSetServiceCache departments = newCache();
-			departments.saveDepartment(id("21~Department"), department("20~Customer", "surgery"));
+			departments.saveDepartment(id("21~Department"), new Department { parentId = id("20~Customer"), externalId = "surgery" });
 			Assert.Single(departments.listContent(id("20~Customer")));
-			newCache().saveDepartment(id("22~Department"), department("20~Customer", "oncology"));
+			newCache().saveDepartment(id("22~Department"), new Department { parentId = id("20~Customer"), externalId = "oncology" });
 			Assert.Single(departments.listContent(id("20~Customer")));
 			outdated(() => Assert.Equal(2, departments.listContent(id("20~Customer")).Length));
 		}

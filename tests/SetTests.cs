@@ -19,36 +19,12 @@ namespace SyteLio.ServerAccess.Tests
 			cds_ = cds;
 		}
 
-		public static Customer customer(String parent, String externalId)
-		{
-			Customer customer = new Customer();
-			customer.parentId = id(parent);
-			customer.externalId = externalId;
-			return customer;
-		}
-
-		public static Facility facility(String parent, String externalId)
-		{
-			Facility facility = new Facility();
-			facility.parentId = id(parent);
-			facility.externalId = externalId;
-			return facility;
-		}
-
-		public static TranscriberProfile transcriber(String parent, String externalId)
-		{
-			TranscriberProfile transcriber = new TranscriberProfile();
-			transcriber.parentId = id(parent);
-			transcriber.externalId = externalId;
-			return transcriber;
-		}
-
 		[Fact]
 		public void customersAreSavedFoundRenamedAndListed()
 		{
 			CustomerSetCache customers = new CustomerSetCache(cds_.url + "WSCustomerSetImplService", "user", "pwd");
-			customers.saveCustomer(id("31~Customer"), customer("1~Company", "acme"));
-			customers.saveCustomer(id("32~Customer"), customer("1~Company", "globex"));
+			customers.saveCustomer(id("31~Customer"), new Customer { parentId = id("1~Company"), externalId = "acme" });
+			customers.saveCustomer(id("32~Customer"), new Customer { parentId = id("1~Company"), externalId = "globex" });
 			Assert.Equal("acme", customers.getCustomer(id("31~Customer")).externalId);
 			Assert.Equal("32~Customer", customers.getCustomerForExternalId(id("1~Company"), "globex").objectId.extension);
 			Assert.Equal("32~Customer", customers.updateExternalId(id("1~Company"), "globex", "initech").extension);
@@ -61,9 +37,9 @@ namespace SyteLio.ServerAccess.Tests
 		public void theCustomerListingIsServedFromItsCacheUntilOutdateMinPasses()
 		{
 			CustomerSetCache customers = new CustomerSetCache(cds_.url + "WSCustomerSetImplService", "user", "pwd");
-			customers.saveCustomer(id("41~Customer"), customer("40~Company", "north"));
+			customers.saveCustomer(id("41~Customer"), new Customer { parentId = id("40~Company"), externalId = "north" });
 			Assert.Single(customers.listContent(id("40~Company")));
-			customers.saveCustomer(id("42~Customer"), customer("40~Company", "south"));
+			customers.saveCustomer(id("42~Customer"), new Customer { parentId = id("40~Company"), externalId = "south" });
 			Assert.Single(customers.listContent(id("40~Company")));
 			outdated(() => Assert.Equal(2, customers.listContent(id("40~Company")).Length));
 		}
@@ -72,8 +48,8 @@ namespace SyteLio.ServerAccess.Tests
 		public void facilitiesAreSavedFoundRenamedAndListed()
 		{
 			FacilitySetServiceCache facilities = new FacilitySetServiceCache(cds_.url + "WSFacilitySetImplService", "user", "pwd");
-			facilities.saveFacility(id("51~Facility"), facility("50~Customer", "east wing"));
-			facilities.saveFacility(id("52~Facility"), facility("50~Customer", "west wing"));
+			facilities.saveFacility(id("51~Facility"), new Facility { parentId = id("50~Customer"), externalId = "east wing" });
+			facilities.saveFacility(id("52~Facility"), new Facility { parentId = id("50~Customer"), externalId = "west wing" });
 			Assert.Equal("east wing", facilities.getFacility(id("51~Facility")).externalId);
 			Assert.Equal("52~Facility", facilities.updateExternalId(id("50~Customer"), "west wing", "annex").extension);
 			Assert.Equal("52~Facility", facilities.getFacilityForExternalId(id("50~Customer"), "annex").objectId.extension);
@@ -84,12 +60,12 @@ namespace SyteLio.ServerAccess.Tests
 		public void transcribersAreSavedFoundListedAndDeletedAndEachChangeOutdatesTheirListing()
 		{
 			TranscriberSetCache transcribers = new TranscriberSetCache(cds_.url + "WSTranscriberSetImplService", "user", "pwd");
-			transcribers.saveTranscriber(id("61~TranscriberProfile"), transcriber("60~Department", "anna"));
-			transcribers.saveTranscriber(id("62~TranscriberProfile"), transcriber("60~Department", "ben"));
+			transcribers.saveTranscriber(id("61~TranscriberProfile"), new TranscriberProfile { parentId = id("60~Department"), externalId = "anna" });
+			transcribers.saveTranscriber(id("62~TranscriberProfile"), new TranscriberProfile { parentId = id("60~Department"), externalId = "ben" });
 			Assert.Equal("anna", transcribers.getTranscriber(id("61~TranscriberProfile")).externalId);
 			Assert.Equal("62~TranscriberProfile", transcribers.getTranscriberByExternalId(id("60~Department"), "ben").objectId.extension);
 			Assert.Equal(2, transcribers.listContent(id("60~Department")).Length);
-			transcribers.saveTranscriber(id("62~TranscriberProfile"), transcriber("60~Department", "benjamin"));
+			transcribers.saveTranscriber(id("62~TranscriberProfile"), new TranscriberProfile { parentId = id("60~Department"), externalId = "benjamin" });
 			Assert.Contains(transcribers.listContent(id("60~Department")), d => d.externalId == "benjamin");
 			transcribers.deleteTranscriber(id("61~TranscriberProfile"));
 			Assert.Equal("benjamin", Assert.Single(transcribers.listContent(id("60~Department"))).externalId);
