@@ -198,6 +198,7 @@ namespace SyteLio.ServerAccess
                 foreach (String k in listContentTime_.Keys)
                 {
                     ContentDescriptor[] descriptors = (ContentDescriptor[])listContentMap_[k];
+                    if (descriptors == null) continue;
                     foreach (ContentDescriptor descriptor in descriptors)
                         if (ObjectIdTools.toString(descriptor.objectId) == key)
                         {
@@ -757,12 +758,13 @@ namespace SyteLio.ServerAccess
                 {
                     listServiceBelowHash.Add(oid, new Hashtable());
                 }
-                // A stored null result is treated as a miss, and the server is asked again.
+                // A stored null result is treated as a miss, and the server is asked again; its
+                // answer replaces the stored null.
                 if (answer == null)
                 {
                     answer = serviceCat_.listServicesBelow(name, oid);
                     Hashtable internalHashtable = (Hashtable)listServiceBelowHash[oid];
-                    internalHashtable.Add(nameKey, answer);
+                    internalHashtable[nameKey] = answer;
                 }
                 DateTime end = DateTime.Now;
                 TimeSpan diff = end - start;

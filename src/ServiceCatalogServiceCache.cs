@@ -69,8 +69,8 @@ namespace SyteLio.ServerAccess
             }
            else
            {
-               // A failed remote call is swallowed. The method then returns null and caches
-               // nothing, so the next call tries the server again.
+               // A failed remote call is reported and swallowed. The method then returns null and
+               // caches nothing, so the next call tries the server again.
                try
                {
 
@@ -78,9 +78,9 @@ namespace SyteLio.ServerAccess
 
                    dataPartitionContentAt.Add(ObjectIdTools.toString(root), ret);
                }
-               catch (Exception)
+               catch (Exception e)
                {
-
+                   ErrorReporting.ErrorUtil.ReportSilentException(e);
                }
            }
             DateTime dt2 = DateTime.Now;
@@ -390,9 +390,9 @@ namespace SyteLio.ServerAccess
 
                     }
                     Hashtable ht = (Hashtable)listServiceBelowHash[ObjectIdTools.toString(oid)];
-                    // Add throws if the key is already present, and the catch returns an empty
-                    // array.
-                    ht.Add(namex, ret);
+                    // The indexer replaces an entry that the recursive call may have stored
+                    // under the same key, as it does for an empty filter.
+                    ht[namex] = ret;
                 }
 
                 DateTime dt2 = DateTime.Now;

@@ -11,8 +11,8 @@ namespace SyteLio.ServerAccess
 {
 	/// <summary>
 	/// Wraps the transcriber web service and caches two things: whole profiles by ObjectId, which
-	/// never expire, and listContent results by string key, which expire after Cache.OutdateMin
-	/// minutes.
+	/// stay until a save or delete drops them, and listContent results by string key, which expire
+	/// after Cache.OutdateMin minutes.
 	/// </summary>
 	public class TranscriberSetCache
 	{
@@ -25,7 +25,7 @@ namespace SyteLio.ServerAccess
 		private Hashtable listContentMap_ = new Hashtable();
 		/// <summary>
 		/// Keyed by the ObjectId instance itself, so a hit depends on ObjectId equality and
-		/// hashing, not on its string form. Entries are never removed, even by save or delete.
+		/// hashing, not on its string form. Entries are removed only by save or delete.
 		/// </summary>
 		private Hashtable profileHash = new Hashtable();
 
@@ -129,8 +129,9 @@ namespace SyteLio.ServerAccess
             DateTime dt1 = DateTime.Now;
 
             // Marks the cache stale before the remote delete, so the cache is invalidated even if
-            // the delete then throws. The cached profile in profileHash is left as it is.
+            // the delete then throws. The cached profile in profileHash is dropped as well.
             outdateListContentCache(ObjectIdTools.toString(oid));
+            profileHash.Remove(oid);
 			transcriberSet_.deleteTranscriber(oid);
 
             DateTime dt2 = DateTime.Now;
@@ -155,9 +156,10 @@ namespace SyteLio.ServerAccess
             DateTime dt1 = DateTime.Now;
 
             // Same ordering as in deleteTranscriber. Any listContent entry that names this oid is
-            // marked stale before the save. profileHash is not touched, so getTranscriber can
-            // still return the profile as it was before the save.
+            // marked stale before the save, and its cached profile is dropped, so getTranscriber
+            // fetches the saved one.
             outdateListContentCache(ObjectIdTools.toString(oid));
+            profileHash.Remove(oid);
 			ObjectId ret = transcriberSet_.saveTranscriber(oid,tp);
 
             DateTime dt2 = DateTime.Now;
@@ -246,8 +248,7 @@ namespace SyteLio.ServerAccess
 
         /// <summary>
         /// The key is the string form of an ObjectId. If that key is cached directly, only its
-        /// timestamp is reset. Otherwise the first cached list that contains the key is found and
-        /// marked stale.
+        /// timestamp is reset. Otherwise every cached list that contains the key is marked stale.
         /// </summary>
         public void outdateListContentCache(String key)
         {
@@ -260,7 +261,7 @@ namespace SyteLio.ServerAccess
             }
             else
             {
-                foreach (String tmpKey in listContentTime_.Keys)
+                foreach (String tmpKey in new ArrayList(listContentTime_.Keys))
                 {
                     ContentDescriptor[] v = (ContentDescriptor[])listContentMap_[tmpKey];
                     if (v == null) continue;
@@ -268,13 +269,11 @@ namespace SyteLio.ServerAccess
                     {
                         if (ObjectIdTools.toString(cd.objectId) == key)
                         {
-                            // Changing the Hashtable while enumerating its Keys would make the
-                            // enumerator throw on the next step. The return right after the change
-                            // avoids that. Because of it, only the first list that matches is
-                            // marked stale.
+                            // The keys are enumerated from a copy, as changing the Hashtable while
+                            // enumerating its own Keys would throw on the next step.
                             listContentTime_.Remove(tmpKey);
                             listContentTime_.Add(tmpKey, DateTime.MinValue);
-                            return;
+                            break;
                         }
                     }
                     

@@ -63,7 +63,7 @@ namespace SyteLio.ServerAccess {
    DateTime start_time = System.DateTime.Now;
    Hashtable accountHash;
    // The login cache is two-level: service object id to a table of login to UserAccount, with no
-   // expiry, so an entry stays until this instance is dropped.
+   // expiry, so an entry stays until this instance deletes an account or is dropped.
    if (userAccountHash.ContainsKey(serviceObjectOid))
    {
     accountHash = (Hashtable) (userAccountHash[serviceObjectOid]);
@@ -179,9 +179,11 @@ namespace SyteLio.ServerAccess {
    
    //clear chashes
    listAccountsTime_.Clear();
-   // Deleting clears the account lists for every key, since it is not known here which list held
-   // the account.
+   // Deleting clears the account lists and the login tables for every key, since it is not known
+   // here which of them held the account, and outdates the account itself.
    listAccountsMap_.Clear();
+   userAccountHash.Clear();
+   outdateGetUserAccountCache(ObjectIdTools.toString(oid));
 
    userManagerSet_.deleteUserAccount(oid);
    

@@ -88,6 +88,7 @@ namespace SyteLio.ServerAccess.Tests
 		{
 			tree(100);
 			ServiceCatalogServiceCache catalog = new ServiceCatalogServiceCache(cds_.url + "WSServiceCatalogImplService", "user", "pwd");
+			Assert.Equal(2, catalog.listServicesBelow("", id("101~Customer")).Length);
 			Assert.Equal(2, catalog.listServicesBelow(null, id("101~Customer")).Length);
 			transcribers().saveTranscriber(id("106~TranscriberProfile"), new TranscriberProfile { parentId = id("101~Customer"), externalId = "w100" });
 			Assert.Empty(catalog.listServicesBelow("106", id("101~Customer")));

@@ -63,11 +63,14 @@ namespace SyteLio.ServerAccess.Tests
 			transcribers.saveTranscriber(id("61~TranscriberProfile"), new TranscriberProfile { parentId = id("60~Department"), externalId = "anna" });
 			transcribers.saveTranscriber(id("62~TranscriberProfile"), new TranscriberProfile { parentId = id("60~Department"), externalId = "ben" });
 			Assert.Equal("anna", transcribers.getTranscriber(id("61~TranscriberProfile")).externalId);
+			Assert.Equal("ben", transcribers.getTranscriber(id("62~TranscriberProfile")).externalId);
 			Assert.Equal("62~TranscriberProfile", transcribers.getTranscriberByExternalId(id("60~Department"), "ben").objectId.extension);
 			Assert.Equal(2, transcribers.listContent(id("60~Department")).Length);
 			transcribers.saveTranscriber(id("62~TranscriberProfile"), new TranscriberProfile { parentId = id("60~Department"), externalId = "benjamin" });
 			Assert.Contains(transcribers.listContent(id("60~Department")), d => d.externalId == "benjamin");
+			Assert.Equal("benjamin", transcribers.getTranscriber(id("62~TranscriberProfile")).externalId);
 			transcribers.deleteTranscriber(id("61~TranscriberProfile"));
+			Assert.Null(transcribers.getTranscriber(id("61~TranscriberProfile")));
 			Assert.Equal("benjamin", Assert.Single(transcribers.listContent(id("60~Department"))).externalId);
 		}
 

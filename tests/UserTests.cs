@@ -55,10 +55,13 @@ namespace SyteLio.ServerAccess.Tests
 			Assert.Equal("typists", Assert.Single(users_.listGroups(customer)).externalId);
 			Assert.Equal("anna", users_.getUserAccount(anna, false).login);
 			Assert.Equal(ben, users_.getUserAccountFor(customer, "ben").objectId);
+			Assert.Equal("ben", users_.getUserAccount(ben, false).login);
 			users_.resetPassword(anna, "secret");
 			Assert.False(users_.changePassword(anna, "wrong", "better"));
 			Assert.True(users_.changePassword(anna, "secret", "better"));
 			users_.deleteUserAccount(ben);
+			Assert.Null(users_.getUserAccount(ben, false));
+			Assert.Null(users_.getUserAccountFor(customer, "ben"));
 			users_.deleteUserGroup(typists);
 			Assert.Equal("anna", Assert.Single(users_.listAccounts(customer)).login);
 			Assert.Empty(users_.listGroups(customer));
